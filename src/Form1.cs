@@ -1828,15 +1828,15 @@ namespace EasyRootScript
 
         /// <summary>
         /// Adds a button for each ".adb" file in the working directory, at most 8. Substring(2)
-        /// removes the leading ".\" that GetFiles returns for this relative path, so the button
-        /// shows the bare file name. Example: ".\root.adb" shows "root". The full path is kept in
+        /// removes the leading "./" that GetFiles returns for this relative path, so the button
+        /// shows the bare file name. Example: "./root.adb" shows "root". The full path is kept in
         /// Tag for btnClick.
         /// </summary>
         private void load_button()
         {
             string name,ext;
 
-            string[] fs = System.IO.Directory.GetFiles(@".\");
+            string[] fs = System.IO.Directory.GetFiles(@"./");
             foreach (string f in fs)
             {
                 ext = System.IO.Path.GetExtension(f);
