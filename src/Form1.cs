@@ -1203,7 +1203,7 @@ namespace EasyRootScript
                         }
                     case "REPLACE":
                         // ファイル内の文字列を置換
-                        if (p.Count() < 3)
+                        if (p.Count() < 4)
                         {
                             LBAdd("×パラメータがありません(" + (x + 1) + ")");
                             LBAdd(Script[x]);
@@ -1264,8 +1264,8 @@ namespace EasyRootScript
                             buff = p[3].Trim();
                             // The expected bytes are given as hex, two characters per byte.
                             // Example: "7F45" compares 2 bytes starting at the offset. Formatting
-                            // uses "X2", which is upper case, so the hex in the script must be
-                            // upper case to compare equal.
+                            // uses "X2", which is upper case, so the script's hex is upper-cased
+                            // to compare equal in either case.
                             len = buff.Length / 2;
 
                             i = int.Parse(wk);
@@ -1276,17 +1276,17 @@ namespace EasyRootScript
                                 BinaryReader br = new BinaryReader(fs);
                                 fs.Seek(i, SeekOrigin.Begin);
                                 // ReadBytes may return fewer bytes than asked for near the end of
-                                // the file. The formatting loop below still indexes up to len.
+                                // the file. Only the bytes read are formatted, so the compare fails.
                                 buff2 = br.ReadBytes(len);
                                 br.Close();
                                 fs.Close();
                                 wk = "";
-                                for (j = 0; j < len; j++)
+                                for (j = 0; j < buff2.Length; j++)
                                 {
                                     wk = wk + (string.Format("{0:X2}", buff2[j]));
                                 }
                                 if (DEBUG) { LBAdd("読み込みデータ=" + wk); }
-                                if (buff != wk)
+                                if (buff.ToUpper() != wk)
                                 {
                                     goto_line = GotoElse(Script, x);
                                     if (goto_line == -1)
@@ -1359,10 +1359,9 @@ namespace EasyRootScript
                         {
                             filename = p[1].Trim();
                             buff = p[2].Trim();
-                            // The expected size is parsed as int, so it must not exceed
-                            // int.MaxValue even though the file length is a long. A mismatch skips
-                            // to ELSE/END.
-                            len3 = int.Parse(buff);
+                            // The expected size is parsed as long, like the file length. A
+                            // mismatch skips to ELSE/END.
+                            len3 = long.Parse(buff);
 
                             try
                             {
@@ -1704,7 +1703,7 @@ namespace EasyRootScript
         /// <summary>
         /// Looks for "CASE,&lt;needle&gt;" at the same depth, comparing the trimmed second field as
         /// text. Example: menu choice 2 matches "CASE,2" but not "CASE, 02". Reaching the block's
-        /// END first returns END, so a missing case leaves the block.
+        /// END first returns -1, so MENU falls back to ELSE, or to END when there is no ELSE.
         /// </summary>
         private int GotoCase(string[] script, int line_no,string needle)
         {
@@ -1728,8 +1727,7 @@ namespace EasyRootScript
                     case "END":
                         if ((whileNest == 0) && (normalNest == 0))
                         {
-                            if (DEBUG) { LBAdd(cmd + "ジャンプ(" + (line_no + 1) + " to " + (i + 1) + ")"); }
-                            return i;
+                            return -1;
                         }
                         normalNest--;
                         break;
@@ -1760,8 +1758,8 @@ namespace EasyRootScript
         }
 
         /// <summary>
-        /// The first field is upper-cased but the label is not, so a label only matches when it is
-        /// written in upper case in the GOTO line. The first matching line from the top wins. The
+        /// The first field and the label are both upper-cased, so labels are case-insensitive like
+        /// the commands. The first matching line from the top wins. The
         /// label line itself does nothing when run, because it falls into the default case.
         /// </summary>
         private int Goto(string[] script,string label)
@@ -1775,7 +1773,7 @@ namespace EasyRootScript
                 buff = script[i].Split(',');
                 cmd = buff[0].Trim().ToUpper();
 
-                if (cmd == label)
+                if (cmd == label.ToUpper())
                 {
                     if (DEBUG) { LBAdd(cmd + "ジャンプ(" + label + " to " + (i + 1) + ")"); }
                     return i;
