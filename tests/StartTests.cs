@@ -16,6 +16,17 @@ namespace EasyRootScript.Tests
         }
 
         [Fact]
+        public void ListsAtMostEightScripts()
+        {
+            using (var w = new Window())
+            {
+                for (int i = 1; i <= 9; i++) { w.Write(i + ".adb", "ECHO," + i); }
+                Assert.Equal(8, w.Buttons.Count);
+                Assert.Equal("■8個のスクリプトを認識しました", w.Log.Last());
+            }
+        }
+
+        [Fact]
         public void LogsWhenTheFolderHasNoScript()
         {
             using (var w = new Window())

@@ -1,4 +1,3 @@
-using Xunit;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -6,8 +5,9 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using Xunit;
 
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace EasyRootScript.Tests
 {
@@ -74,8 +74,8 @@ namespace EasyRootScript.Tests
 
         /// <summary>
         /// Clicks the script's button and pumps messages until the script has ended. Each dialog
-        /// that opens meanwhile is answered in turn by pressing the button with the given text, or
-        /// closed unanswered where the text is null.
+        /// that opens meanwhile is answered in turn by pressing its button with the given text, or
+        /// closed unanswered where the text is null. Returns the log.
         /// </summary>
         public List<string> Run(string script, params string[] answers)
         {
@@ -86,19 +86,27 @@ namespace EasyRootScript.Tests
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    if (f is Form1 || f is CancelDlg || !f.Visible || answered.Contains(f) || queue.Count == 0) { continue; }
-                    answered.Add(f);
-                    string text = queue.Dequeue();
+                    if (queue.Count == 0 || f is Form1 || !f.Visible || answered.Contains(f)) { continue; }
+                    string text = queue.Peek();
                     Button b = Find<Button>(f).FirstOrDefault(x => x.Text.Replace("&", "") == text);
+                    if (text == null ? f is CancelDlg : b == null) { continue; }
+                    answered.Add(f);
+                    queue.Dequeue();
                     f.BeginInvoke(text == null ? (Action)f.Close : b.PerformClick);
                 }
             };
             timer.Start();
             Buttons.Single(b => b.Text == script).PerformClick();
-            Pump(() => Buttons.All(b => b.Enabled) && !Application.OpenForms.OfType<CancelDlg>().Any());
+            Pump(() => Ended);
             timer.Dispose();
             Assert.Empty(queue);
             return Log;
+        }
+
+        /// <summary>No script runs: the buttons are enabled and the cancel dialog is closed.</summary>
+        public bool Ended
+        {
+            get { return Buttons.All(b => b.Enabled) && !Application.OpenForms.OfType<CancelDlg>().Any(); }
         }
 
         public static void Pump(Func<bool> done)
