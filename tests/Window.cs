@@ -18,7 +18,7 @@ namespace EasyRootScript.Tests
     /// </summary>
     sealed class Window : IDisposable
     {
-        public static readonly Encoding SJIS = Encoding.GetEncoding("Shift_JIS");
+        static readonly Encoding SJIS = Encoding.GetEncoding("Shift_JIS");
         public readonly string Dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         readonly string oldDir = Directory.GetCurrentDirectory();
         readonly string oldDevices = Environment.GetEnvironmentVariable("ADB_STUB_DEVICES");
@@ -43,7 +43,7 @@ namespace EasyRootScript.Tests
             set { Environment.SetEnvironmentVariable("ADB_STUB_DEVICES", value); }
         }
 
-        public Form1 Form
+        Form1 Form
         {
             get
             {
