@@ -1162,8 +1162,8 @@ namespace EasyRootScript
                             filename = p[1].Trim();
                             cmd = p[2];
                             // Shift_JIS is the default. An optional fourth field names another
-                            // encoding, and an unknown name throws from GetEncoding. The search
-                            // stops at the first line containing the text.
+                            // encoding; an unknown name is logged as an error and counts as not
+                            // found. The search stops at the first line containing the text.
                             enc = "Shift_JIS";
                             exec_resut = false;
                             if (p.Count() > 3)
@@ -1172,17 +1172,24 @@ namespace EasyRootScript
                             }
                             if (File.Exists(filename))
                             {
-                                StreamReader sr = new StreamReader(filename, System.Text.Encoding.GetEncoding(enc));
-                                while (!(sr.EndOfStream))
+                                try
                                 {
-                                    wk = sr.ReadLine();
-                                    if (wk.IndexOf(cmd) >= 0)
+                                    StreamReader sr = new StreamReader(filename, System.Text.Encoding.GetEncoding(enc));
+                                    while (!(sr.EndOfStream))
                                     {
-                                        exec_resut = true;
-                                        break;
+                                        wk = sr.ReadLine();
+                                        if (wk.IndexOf(cmd) >= 0)
+                                        {
+                                            exec_resut = true;
+                                            break;
+                                        }
                                     }
+                                    sr.Close();
                                 }
-                                sr.Close();
+                                catch (Exception ex)
+                                {
+                                    LBAdd("×エラー(" + (x + 1) + ")" + ex.Message);
+                                }
                             }
                             else
                             {

@@ -57,5 +57,18 @@ namespace EasyRootScript.Tests
                 Assert.Equal(log.Split('|'), w.Run("s", answer == null ? new string[0] : new[] { answer }).Skip(1));
             }
         }
+
+        /// <summary>Each case ended the program or ran the block as if matched before it was mended.</summary>
+        [Theory]
+        [InlineData("SEARCH,t.txt,hello,UTF-9|ECHO,found|ELSE|ECHO,not found|END", "not found")]
+        public void AFileOrValueErrorIsLoggedAndTheScriptGoesOn(string script, string log)
+        {
+            using (var w = new Window().Write("t.txt", "hello world").Write("s.adb", script.Split('|')))
+            {
+                var rows = w.Run("s").Skip(1).ToList();
+                Assert.StartsWith("×エラー(1)", rows[0]);
+                Assert.Equal(new[] { log }, rows.Skip(1));
+            }
+        }
     }
 }
