@@ -76,22 +76,24 @@ namespace EasyRootScript
 
         /// <summary>
         /// Drains and discards the background shell's output until it closes, so the child is not
-        /// stalled on a full pipe. Any read error, including the reader being closed by a cancel,
-        /// ends the wait the same way by clearing loop_flg.
+        /// stalled on a full pipe. It reads the reader it was started with, because a later SHELL2
+        /// or BGSHELL replaces CmdReader. Any read error, including the reader being closed by a
+        /// cancel, ends the wait the same way. Only the latest background thread clears loop_flg.
         /// </summary>
-        private void waitLoop()
+        private void waitLoop(object reader)
         {
+            StreamReader bg_reader = (StreamReader)reader;
             // メモリリーク回避
             try
             {
-                while (!(CmdReader.EndOfStream))
+                while (!(bg_reader.EndOfStream))
                 {
-                    CmdReader.ReadLine();
+                    bg_reader.ReadLine();
                 }
             }
             catch { }
             
-            loop_flg = false;
+            if (thread_loop == Thread.CurrentThread) { loop_flg = false; }
         }
 
         /// <summary>
@@ -686,7 +688,7 @@ namespace EasyRootScript
                             // while the device command runs. waitLoop clears loop_flg once the
                             // output ends.
                             thread_loop = new Thread(waitLoop);
-                            thread_loop.Start();
+                            thread_loop.Start(CmdReader);
                             break;
                         }
                     case "BGWAIT":
@@ -1974,8 +1976,8 @@ namespace EasyRootScript
         }
 
         /// <summary>
-        /// Closing CmdReader makes a pending ReadLine in waitLoop fail, and Abort stops that
-        /// thread. Either way the BGWAIT loop can exit.
+        /// Closing CmdReader makes a pending ReadLine in waitLoop fail while no SHELL2 has replaced
+        /// it since the BGSHELL, and Abort stops that thread. Either way the BGWAIT loop can exit.
         /// </summary>
         private bool CancelCheck()
         {

@@ -35,7 +35,7 @@ namespace EasyRootScript.Tests
         public void BgwaitWaitsForTheBackgroundCommandOrACancel()
         {
             using (var w = new Window()
-                .Write("bg.adb", "BGSHELL,sleep 1; touch done", "BGWAIT", "EXISTS,done", "ECHO,waited", "END")
+                .Write("bg.adb", "BGSHELL,sleep 1; echo a; sleep 1; touch done", "SHELL2,echo b", "BGWAIT", "EXISTS,done", "ECHO,waited", "END")
                 .Write("cancel.adb", "BGSHELL,sleep 20", "BGWAIT", "ECHO,not reached"))
             {
                 Assert.Equal("waited", w.Run("bg").Last());
