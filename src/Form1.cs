@@ -1277,9 +1277,9 @@ namespace EasyRootScript
                             // to compare equal in either case.
                             len = buff.Length / 2;
 
-                            i = int.Parse(wk);
                             try
                             {
+                                i = int.Parse(wk);
                                 FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
                                 buff2 = new byte[len];
                                 BinaryReader br = new BinaryReader(fs);
@@ -1308,9 +1308,19 @@ namespace EasyRootScript
                                 }
                             }
 
-                            catch
+                            catch (Exception ex)
                             {
-                                break;
+                                // A file that can't be read, or an offset that isn't a number,
+                                // counts as a mismatch.
+                                LBAdd("×エラー(" + (x + 1) + ")" + ex.Message);
+                                goto_line = GotoElse(Script, x);
+                                if (goto_line == -1)
+                                {
+                                    LBAdd("×ELSEまたはENDが見つかりません(" + (x + 1) + ")");
+                                    LBAdd(Script[x]);
+                                    return true;
+                                }
+                                x = goto_line;
                             }
                             break;
                         }
@@ -1369,11 +1379,11 @@ namespace EasyRootScript
                             filename = p[1].Trim();
                             buff = p[2].Trim();
                             // The expected size is parsed as long, like the file length. A
-                            // mismatch skips to ELSE/END.
-                            len3 = long.Parse(buff);
-
+                            // mismatch, a missing file or a size that isn't a number skips to
+                            // ELSE/END.
                             try
                             {
+                                len3 = long.Parse(buff);
                                 FileInfo f = new FileInfo(filename);
                                 len2 = f.Length;
                                 if (len3 != len2)
@@ -1388,9 +1398,17 @@ namespace EasyRootScript
                                     x = goto_line;
                                 }
                             }
-                            catch
+                            catch (Exception ex)
                             {
-                                break;
+                                LBAdd("×エラー(" + (x + 1) + ")" + ex.Message);
+                                goto_line = GotoElse(Script, x);
+                                if (goto_line == -1)
+                                {
+                                    LBAdd("×ELSEまたはENDが見つかりません(" + (x + 1) + ")");
+                                    LBAdd(Script[x]);
+                                    return true;
+                                }
+                                x = goto_line;
                             }
 
                             break;

@@ -61,6 +61,10 @@ namespace EasyRootScript.Tests
         /// <summary>Each case ended the program or ran the block as if matched before it was mended.</summary>
         [Theory]
         [InlineData("SEARCH,t.txt,hello,UTF-9|ECHO,found|ELSE|ECHO,not found|END", "not found")]
+        [InlineData("BINCMP,missing.bin,0,7F|ECHO,same|ELSE|ECHO,differ|END", "differ")]
+        [InlineData("BINCMP,t.txt,0x1,65|ECHO,same|ELSE|ECHO,differ|END", "differ")]
+        [InlineData("SIZE,missing.bin,4|ECHO,same|ELSE|ECHO,differ|END", "differ")]
+        [InlineData("SIZE,t.txt,11 bytes|ECHO,same|ELSE|ECHO,differ|END", "differ")]
         public void AFileOrValueErrorIsLoggedAndTheScriptGoesOn(string script, string log)
         {
             using (var w = new Window().Write("t.txt", "hello world").Write("s.adb", script.Split('|')))
