@@ -968,6 +968,7 @@ namespace EasyRootScript
                             if (p[1].Trim().Substring(0, 1) == "/") // slash mean not exist this pc
                             {
                                 goto_line = -1;
+                                exec_resut = false;
                                 proc.StartInfo.FileName = ADB;
                                 proc.StartInfo.Arguments = "shell \"ls " + p[1] + " 2>/dev/null\"";
                                 buff = RunProcess(proc);
@@ -1339,13 +1340,9 @@ namespace EasyRootScript
                             buff = p[3].Trim();
                             len = buff.Length / 2;
 
-                            i = int.Parse(wk);
                             try
                             {
-                                // FileMode.Open with write access overwrites bytes in place at the
-                                // offset. The file is neither created nor truncated, and writing
-                                // past the end extends it.
-                                FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Write);
+                                i = int.Parse(wk);
                                 buff2 = new byte[len];
                                 for (j = 0; j < len; j++)
                                 {
@@ -1354,14 +1351,19 @@ namespace EasyRootScript
                                     // case. An odd final character is ignored.
                                     buff2[j] = (byte)Convert.ToByte(buff.Substring(j * 2, 2), 16);
                                 }
+                                // FileMode.Open with write access overwrites bytes in place at the
+                                // offset. The file is neither created nor truncated, and writing
+                                // past the end extends it. It is opened once the hex is converted.
+                                FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Write);
                                 BinaryWriter bw = new BinaryWriter(fs);
                                 fs.Seek(i, SeekOrigin.Begin);
                                 bw.Write(buff2);
                                 bw.Close();
                                 fs.Close();
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                LBAdd("×エラー(" + (x + 1) + ")" + ex.Message);
                                 break;
                             }
                             break;

@@ -65,6 +65,7 @@ namespace EasyRootScript.Tests
         [InlineData("BINCMP,t.txt,0x1,65|ECHO,same|ELSE|ECHO,differ|END", "differ")]
         [InlineData("SIZE,missing.bin,4|ECHO,same|ELSE|ECHO,differ|END", "differ")]
         [InlineData("SIZE,t.txt,11 bytes|ECHO,same|ELSE|ECHO,differ|END", "differ")]
+        [InlineData("BINCHG,t.txt,x,41|ECHO,went on", "went on")]
         public void AFileOrValueErrorIsLoggedAndTheScriptGoesOn(string script, string log)
         {
             using (var w = new Window().Write("t.txt", "hello world").Write("s.adb", script.Split('|')))
