@@ -563,10 +563,12 @@ namespace EasyRootScript
                         }
                         else
                         {
-                            // %LINE% becomes this line's 1-based number, and %RESULT% becomes the
-                            // last command output. Unescape then turns "\n" into real breaks, one
-                            // list row per line. Example: "ECHO,a\nb" shows two rows, "a" and "b".
+                            // %LINE% becomes this line's 1-based number. Unescape then turns "\n"
+                            // into real breaks, one list row per line, before %RESULT% becomes the
+                            // last command output, so backslashes in that output stay as they are.
+                            // Example: "ECHO,a\nb" shows two rows, "a" and "b".
                             tmp = p[1].Replace("%LINE%", "(" + (x + 1) + ")");
+                            tmp = System.Text.RegularExpressions.Regex.Unescape(tmp);
                             if (Result != null)
                             {
                                 if (Result.Count() > 0)
@@ -575,8 +577,6 @@ namespace EasyRootScript
                                     tmp = tmp.Replace("%RESULT%", buff);
                                 }
                             }
-
-                            tmp = System.Text.RegularExpressions.Regex.Unescape(tmp);
 
                             Disp = tmp.Split('\n');
                             for (i = 0; i < Disp.Count(); i++)

@@ -55,7 +55,7 @@ namespace EasyRootScript.Tests
         [Fact]
         public void EchoClsAndDebugFillTheLog()
         {
-            using (var w = new Window().Write("s.adb",
+            using (var w = new Window().Write("bs.txt", @"C:\Users").Write("s.adb",
                 "ECHO,cleared",
                 "CLS",
                 "EXEC,echo,out",
@@ -63,9 +63,11 @@ namespace EasyRootScript.Tests
                 "DEBUG,1",
                 "ECHO,traced",
                 "DEBUG,0",
-                "ECHO,plain"))
+                "ECHO,plain",
+                "EXEC,cat,bs.txt",
+                "ECHO,%RESULT%"))
             {
-                Assert.Equal(new[] { "line (4)", "out", "", "LINE:ECHO,traced", "traced", "LINE:DEBUG,0", "plain" }, w.Run("s"));
+                Assert.Equal(new[] { "line (4)", "out", "", "LINE:ECHO,traced", "traced", "LINE:DEBUG,0", "plain", @"C:\Users", "" }, w.Run("s"));
             }
         }
 
