@@ -396,8 +396,8 @@ namespace EasyRootScript
             byte[] buff2;
             int len, i, j;
             long len2,len3;
-            string current_adb2 = "adb.exe";
-            bool exec_resut = false;
+            string current_adb = "adb.exe";
+            bool exec_result = false;
             bool current_debug = false;
             int goto_line;
             int x = 0;
@@ -429,7 +429,7 @@ namespace EasyRootScript
                     case "ADB":
                         // ADBの切り替え
                         ADB = p[1].Trim();
-                        current_adb2 = ADB;
+                        current_adb = ADB;
                         break;
                     case "DEBUG":
                         // デバッグ表示
@@ -498,11 +498,11 @@ namespace EasyRootScript
                                         LBAdd("スクリプトがtrueを返したので終了します");
                                         return true;
                                     }
-                                    // current_debug and current_adb2 start as false and "adb.exe"
+                                    // current_debug and current_adb start as false and "adb.exe"
                                     // in every call. A caller that never used DEBUG or ADB
                                     // therefore gets these defaults back after LOAD.
                                     DEBUG = current_debug;
-                                    ADB = current_adb2;
+                                    ADB = current_adb;
                                 }
                                 catch (Exception ex)
                                 {
@@ -640,8 +640,8 @@ namespace EasyRootScript
                             // reaches the output this way, where SHELL discards it.
                             proc.StartInfo.FileName = ADB;
                             proc.StartInfo.Arguments = "shell";
-                            exec_resut = CmdExec(proc);
-                            if (exec_resut == true)
+                            exec_result = CmdExec(proc);
+                            if (exec_result == true)
                             {
                                 cmd = p[1].Trim();
                                 for (i = 2; i < p.Count(); i++)
@@ -968,7 +968,7 @@ namespace EasyRootScript
                             if (p[1].Trim().Substring(0, 1) == "/") // slash mean not exist this pc
                             {
                                 goto_line = -1;
-                                exec_resut = false;
+                                exec_result = false;
                                 proc.StartInfo.FileName = ADB;
                                 proc.StartInfo.Arguments = "shell \"ls " + p[1] + " 2>/dev/null\"";
                                 buff = RunProcess(proc);
@@ -976,13 +976,13 @@ namespace EasyRootScript
                                 {
                                     if ((buff.Replace("\r", "")).Trim() == "")
                                     {
-                                        exec_resut = false;
+                                        exec_result = false;
                                     }
                                     else
                                     {
-                                        exec_resut = true;
+                                        exec_result = true;
                                     }
-                                    if (DEBUG) { LBAdd("EXISTS RESULT:" + exec_resut); }
+                                    if (DEBUG) { LBAdd("EXISTS RESULT:" + exec_result); }
                                 }
                             }
                             else
@@ -990,16 +990,16 @@ namespace EasyRootScript
                                 filename = p[1].Trim();
                                 if (File.Exists(filename))
                                 {
-                                    exec_resut = true;
+                                    exec_result = true;
                                 }
                                 else
                                 {
-                                    exec_resut = false;
+                                    exec_result = false;
                                 }
-                                if (DEBUG) { LBAdd("EXISTS RESULT:" + exec_resut); }
+                                if (DEBUG) { LBAdd("EXISTS RESULT:" + exec_result); }
                             }
 
-                            if (exec_resut == false)
+                            if (exec_result == false)
                             {
                                 goto_line = GotoElse(Script, x);
                                 if (goto_line == -1)
@@ -1028,7 +1028,7 @@ namespace EasyRootScript
                                 break;
                             }
 
-                            exec_resut = false;
+                            exec_result = false;
                             tmp = p[1];
                             // Unescape lets the pattern contain escapes such as "\n" or "\t". The
                             // match is a plain substring test on all previous output lines joined
@@ -1038,11 +1038,11 @@ namespace EasyRootScript
                             buff = string.Join("\n", Result);
                             if (buff.IndexOf(tmp) >= 0)
                             {
-                                exec_resut = true;
+                                exec_result = true;
                             }
 
-                            if (DEBUG) { LBAdd("GREP RESULT:" + exec_resut); }
-                            if (exec_resut == false)
+                            if (DEBUG) { LBAdd("GREP RESULT:" + exec_result); }
+                            if (exec_result == false)
                             {
                                 goto_line = GotoElse(Script, x);
                                 if (goto_line == -1)
@@ -1074,7 +1074,7 @@ namespace EasyRootScript
                             ret = MessageBox.Show(buff, tmp, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2);
                             if (ret == System.Windows.Forms.DialogResult.Yes)
                             {
-                                exec_resut = true;
+                                exec_result = true;
                             }
                             else
                             {
@@ -1086,9 +1086,9 @@ namespace EasyRootScript
                                     return true;
                                 }
                                 x = goto_line;
-                                exec_resut = false;
+                                exec_result = false;
                             }
-                            if (DEBUG) { LBAdd("YESNO RESULT:" + exec_resut); }
+                            if (DEBUG) { LBAdd("YESNO RESULT:" + exec_result); }
                             break;
                         }
                     case "PROGRESS":
@@ -1168,7 +1168,7 @@ namespace EasyRootScript
                             // encoding; an unknown name is logged as an error and counts as not
                             // found. The search stops at the first line containing the text.
                             enc = "Shift_JIS";
-                            exec_resut = false;
+                            exec_result = false;
                             if (p.Count() > 3)
                             {
                                 enc = p[3].Trim();
@@ -1183,7 +1183,7 @@ namespace EasyRootScript
                                         wk = sr.ReadLine();
                                         if (wk.IndexOf(cmd) >= 0)
                                         {
-                                            exec_resut = true;
+                                            exec_result = true;
                                             break;
                                         }
                                     }
@@ -1198,7 +1198,7 @@ namespace EasyRootScript
                             {
                                 LBAdd("×ファイルが見つかりません。" + filename);
                             }
-                            if (exec_resut == false)
+                            if (exec_result == false)
                             {
                                 goto_line = GotoElse(Script, x);
                                 if (goto_line == -1)
@@ -1227,7 +1227,7 @@ namespace EasyRootScript
                             tmp = p[3];
                             tmp = System.Text.RegularExpressions.Regex.Unescape(tmp);
                             enc = "Shift_JIS";
-                            exec_resut = false;
+                            exec_result = false;
                             // The optional fifth field picks the encoding used for both reading
                             // and writing back. Both the search and the replacement text are
                             // unescaped first, so "\n" can match or insert line breaks. Every
