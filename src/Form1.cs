@@ -103,8 +103,8 @@ namespace EasyRootScript
         /// </summary>
         private string RunProcess(Process proc)
         {
-            string buff = "";
-            string buff2 = "";
+            string line = "";
+            string output = "";
 
             try
             {
@@ -122,13 +122,13 @@ namespace EasyRootScript
 
                 while (!(reader.EndOfStream))
                 {
-                    buff = reader.ReadLine();
+                    line = reader.ReadLine();
                     // Blank lines are dropped, so line counts in Result leave out empty output
                     // lines.
-                    if (buff.Trim() != "")
+                    if (line.Trim() != "")
                     {
-                        if (DEBUG) { LBAdd("　" + buff.Trim()); }
-                        buff2 += buff + "\n";
+                        if (DEBUG) { LBAdd("　" + line.Trim()); }
+                        output += line + "\n";
                     }
                 }
                 if (DEBUG) { LBAdd("CMD:END"); }
@@ -142,7 +142,7 @@ namespace EasyRootScript
                 return null;
             }
 
-            return buff2;
+            return output;
         }
 
         /// <summary>
@@ -181,14 +181,13 @@ namespace EasyRootScript
         /// </summary>
         private string CmdExec2(Process proc, string prm)
         {
-            string buff = "";
-            string buff2 = prm;
+            string output = "";
             string[] cmds;
-            string buff3;
+            string line;
             int i;
 
             // コマンド入力
-            cmds = buff2.Split(';');
+            cmds = prm.Split(';');
             for (i = 0; i < cmds.Count(); i++)
             {
                 CmdWriter.WriteLine(cmds[i]);
@@ -198,15 +197,15 @@ namespace EasyRootScript
             // 結果取得
             while (!(CmdReader.EndOfStream))
             {
-                buff3 = CmdReader.ReadLine();
-                if (buff3.Trim() != "")
+                line = CmdReader.ReadLine();
+                if (line.Trim() != "")
                 {
-                    if (DEBUG) { LBAdd("　" + buff3.Trim()); }
-                    buff += buff3 + "\n";
+                    if (DEBUG) { LBAdd("　" + line.Trim()); }
+                    output += line + "\n";
                 }
             }
 
-            return buff;
+            return output;
         }
 
         /// <summary>
