@@ -392,9 +392,9 @@ namespace EasyRootScript
             string[] Result = null;
             string[] Disp;
             string cmd = null, line = null, buff, tmp, wk = "", filename, enc;
-            byte[] buff2;
+            byte[] bytes;
             int len, i, j;
-            long len2,len3;
+            long file_size, expected_size;
             string current_adb = "adb.exe";
             bool exec_result = false;
             bool current_debug = false;
@@ -1281,18 +1281,17 @@ namespace EasyRootScript
                             {
                                 i = int.Parse(wk);
                                 FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
-                                buff2 = new byte[len];
                                 BinaryReader br = new BinaryReader(fs);
                                 fs.Seek(i, SeekOrigin.Begin);
                                 // ReadBytes may return fewer bytes than asked for near the end of
                                 // the file. Only the bytes read are formatted, so the compare fails.
-                                buff2 = br.ReadBytes(len);
+                                bytes = br.ReadBytes(len);
                                 br.Close();
                                 fs.Close();
                                 wk = "";
-                                for (j = 0; j < buff2.Length; j++)
+                                for (j = 0; j < bytes.Length; j++)
                                 {
-                                    wk = wk + (string.Format("{0:X2}", buff2[j]));
+                                    wk = wk + (string.Format("{0:X2}", bytes[j]));
                                 }
                                 if (DEBUG) { LBAdd("読み込みデータ=" + wk); }
                                 if (buff.ToUpper() != wk)
@@ -1342,13 +1341,13 @@ namespace EasyRootScript
                             try
                             {
                                 i = int.Parse(wk);
-                                buff2 = new byte[len];
+                                bytes = new byte[len];
                                 for (j = 0; j < len; j++)
                                 {
                                     // Each pair of hex characters becomes one byte. Example:
                                     // "0A1b" gives 0x0A, 0x1B, because parsing accepts either
                                     // case. An odd final character is ignored.
-                                    buff2[j] = (byte)Convert.ToByte(buff.Substring(j * 2, 2), 16);
+                                    bytes[j] = Convert.ToByte(buff.Substring(j * 2, 2), 16);
                                 }
                                 // FileMode.Open with write access overwrites bytes in place at the
                                 // offset. The file is neither created nor truncated, and writing
@@ -1356,7 +1355,7 @@ namespace EasyRootScript
                                 FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Write);
                                 BinaryWriter bw = new BinaryWriter(fs);
                                 fs.Seek(i, SeekOrigin.Begin);
-                                bw.Write(buff2);
+                                bw.Write(bytes);
                                 bw.Close();
                                 fs.Close();
                             }
@@ -1384,10 +1383,10 @@ namespace EasyRootScript
                             // ELSE/END.
                             try
                             {
-                                len3 = long.Parse(buff);
+                                expected_size = long.Parse(buff);
                                 FileInfo f = new FileInfo(filename);
-                                len2 = f.Length;
-                                if (len3 != len2)
+                                file_size = f.Length;
+                                if (expected_size != file_size)
                                 {
                                     goto_line = GotoElse(Script, x);
                                     if (goto_line == -1)
