@@ -1276,6 +1276,7 @@ namespace EasyRootScript
                             // uses "X2", which is upper case, so the script's hex is upper-cased
                             // to compare equal in either case.
                             len = buff.Length / 2;
+                            exec_result = false;
 
                             try
                             {
@@ -1294,16 +1295,9 @@ namespace EasyRootScript
                                     wk = wk + (string.Format("{0:X2}", bytes[j]));
                                 }
                                 if (DEBUG) { LBAdd("読み込みデータ=" + wk); }
-                                if (buff.ToUpper() != wk)
+                                if (buff.ToUpper() == wk)
                                 {
-                                    goto_line = GotoElse(Script, x);
-                                    if (goto_line == -1)
-                                    {
-                                        LBAdd("×ELSEまたはENDが見つかりません(" + (x + 1) + ")");
-                                        LBAdd(Script[x]);
-                                        return true;
-                                    }
-                                    x = goto_line;
+                                    exec_result = true;
                                 }
                             }
 
@@ -1312,6 +1306,9 @@ namespace EasyRootScript
                                 // A file that can't be read, or an offset that isn't a number,
                                 // counts as a mismatch.
                                 LBAdd("×エラー(" + (x + 1) + ")" + ex.Message);
+                            }
+                            if (exec_result == false)
+                            {
                                 goto_line = GotoElse(Script, x);
                                 if (goto_line == -1)
                                 {
@@ -1381,26 +1378,23 @@ namespace EasyRootScript
                             // The expected size is parsed as long, like the file length. A
                             // mismatch, a missing file or a size that isn't a number skips to
                             // ELSE/END.
+                            exec_result = false;
                             try
                             {
                                 expected_size = long.Parse(buff);
                                 FileInfo f = new FileInfo(filename);
                                 file_size = f.Length;
-                                if (expected_size != file_size)
+                                if (expected_size == file_size)
                                 {
-                                    goto_line = GotoElse(Script, x);
-                                    if (goto_line == -1)
-                                    {
-                                        LBAdd("×ELSEまたはENDが見つかりません(" + (x + 1) + ")");
-                                        LBAdd(Script[x]);
-                                        return true;
-                                    }
-                                    x = goto_line;
+                                    exec_result = true;
                                 }
                             }
                             catch (Exception ex)
                             {
                                 LBAdd("×エラー(" + (x + 1) + ")" + ex.Message);
+                            }
+                            if (exec_result == false)
+                            {
                                 goto_line = GotoElse(Script, x);
                                 if (goto_line == -1)
                                 {
